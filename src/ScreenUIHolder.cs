@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty marker component with no members.
+/// </summary>
+public class ScreenUIHolder : MonoBehaviour
+{
+}
