@@ -621,10 +621,9 @@ public static class PropLogic
             case PropPrototypeId.OxyRack:
             case PropPrototypeId.LootablePanel:
             case PropPrototypeId.CanisterRack:
-                // tryCollectItems decrements storedAmount while the loop bound rereads it, so
-                // about half the stock is drained. The Obtainium and SourceSmall spawn below
-                // always follow.
-                for(int i =0;i<prop->data.refreshable.storedAmount;i++)
+                // tryCollectItems decrements storedAmount, so pulls go on until the stock is
+                // drained. The Obtainium and SourceSmall spawn below always follow.
+                while(prop->data.refreshable.storedAmount > 0)
                 {
                     tryCollectItems(world, prop);
                 }
@@ -703,13 +702,13 @@ public static class PropLogic
     public static float GetNextSubstrateCompletion(World world)
     {
         long nextTotal = getResearchPointsRequired(world.data.goalData.substratesClaimed);
-        long currentTotal = getResearchPointsRequired(world.data.goalData.substratesClaimed - 1);
+        long currentTotal = world.data.goalData.substratesClaimed > 0 ? getResearchPointsRequired(world.data.goalData.substratesClaimed - 1) : 0;
         
         var value = world.data.goalData.researchPointsProduced - currentTotal;
         var total = nextTotal - currentTotal;
 
-        // Progress between the previous and next thresholds, clamped at table ends. If both are
-        // equal, total is 0 and the float result is NaN or infinity.
+        // Progress between the previous threshold (0 before the first substrate) and the next,
+        // clamped at the table's end, where both are equal and the result is NaN or infinity.
         return (float)value / (float)total;
     }
 
@@ -718,16 +717,16 @@ public static class PropLogic
         int count = 0;
 
         int i = 0;
-        while(true)
+        while(i < Constants.substrateCosts.Length)
         {
-            // Counts the thresholds reached from index 0. The loop ends only because
-            // getResearchPointsRequired is clamped to the last cost, so points at or above the
-            // final cost never return.
+            // Counts the thresholds reached from index 0; past the table's end the count is the
+            // table's length.
             if(points < getResearchPointsRequired(i))
                 return count;
 
             count++;
             i++;
         }
+        return count;
     }
 }

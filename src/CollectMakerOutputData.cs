@@ -1,0 +1,4 @@
+public struct CollectMakerOutputData
+{
+    public PropNetworkIdentifier prop;
+}

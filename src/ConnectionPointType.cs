@@ -1,0 +1,5 @@
+public enum ConnectionPointType
+{
+    Input,
+    Output,
+}

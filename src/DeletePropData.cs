@@ -1,0 +1,4 @@
+public struct DeletePropData
+{
+    public PropNetworkIdentifier prop;
+}

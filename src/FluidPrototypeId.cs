@@ -1,0 +1,7 @@
+public enum FluidPrototypeId
+{
+    None,
+    Spark,
+    Plasma,
+    Nanites,
+}

@@ -1,0 +1,6 @@
+public enum InputActionType
+{
+    None,
+    DeleteProp,
+    CollectMakerOutput,
+}

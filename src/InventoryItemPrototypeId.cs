@@ -1,0 +1,8 @@
+public enum InventoryItemPrototypeId
+{
+    None,
+    Obtainium,
+    LightUnit,
+    HackSpike,
+    DisintegratorCharge,
+}

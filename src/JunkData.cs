@@ -1,0 +1,6 @@
+public struct JunkData
+{
+    public InventoryItemPrototypeId givenItem;
+    public InventoryItemPrototypeId neededItem;
+    public int meshIndex;
+}

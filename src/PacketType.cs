@@ -1,0 +1,7 @@
+public enum PacketType
+{
+    None,
+    ClientToServer,
+    ServerToClient,
+    WorldChunk,
+}

@@ -1,0 +1,4 @@
+public class Recipe
+{
+    public int cost;
+}

@@ -1,0 +1,5 @@
+public enum ResearchId
+{
+    Base,
+    Pipes,
+}

@@ -1,0 +1,4 @@
+public struct ResearchNodeData
+{
+    public ResearchId researchId;
+}
