@@ -30,8 +30,12 @@ public class MainMenu : MonoBehaviour
         });
         container.Add(restart);
 
-        // No callback is registered, so this button does nothing when clicked.
-        container.Add(new Button { text = "Unstuck"});
+        var unstuck = new Button { text = "Unstuck"};
+        unstuck.RegisterCallback<MouseUpEvent>((evt) => {
+            var respawn = FindFirstObjectByType<RespawnTransform>().transform;
+            SystemHolder.instance.playerObject.teleport(respawn.position, respawn.eulerAngles);
+        });
+        container.Add(unstuck);
 
         var save = new Button();
         save.text = "Save Game";

@@ -7,7 +7,7 @@ public class RandomMeshOnStart : MonoBehaviour
     /// <summary>
     /// Picks one mesh at random, then removes this component so it runs only once.
     /// </summary>
-    public void Generate()
+    void Start()
     {
         GetComponent<MeshFilter>().mesh = meshOptions[Random.Range(0, meshOptions.Length)];
         Destroy(this);

@@ -141,6 +141,7 @@ public class SystemHolder : MonoBehaviour
         SUtil.ReleaseAssert(debugMenu != null, "");
 
         musicManager = new MusicManager();
+        musicManager.setState(MusicState.PlayFirstTrack);
         soundEffectManager = new SoundEffectManager();
         world = new World();
 

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Editor data that SystemSync copies into the prop when the scene's props move into the world.
+/// </summary>
+public class BrokenPipeBehaviour : MonoBehaviour
+{
+    public int meshIndex;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class ConnectionPointBody : MonoBehaviour
+{
+    public FluidPrototypeId editorOnly_fluidType;
+    public ConnectionPointType editorOnly_connectionPointType;
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Editor data that SystemSync copies into the prop when the scene's props move into the world.
+/// </summary>
+public class EndGoalSinkBehaviour : MonoBehaviour
+{
+    public FluidPrototypeId editorOnly_startingInput;
+}

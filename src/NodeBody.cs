@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class NodeBody : MonoBehaviour
+{
+    [HideInInspector] public ConnectionPointBody[] myConnectionPointBodies;
+
+    void Awake()
+    {
+        myConnectionPointBodies = GetComponentsInChildren<ConnectionPointBody>(true);
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Editor data that SystemSync copies into the prop when the scene's props move into the world.
+/// </summary>
+public class TeleportPadBehavior : MonoBehaviour
+{
+    public FluidPrototypeId editorOnly_fluidRequired;
+    public int editorOnly_group;
+}
