@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using UnityEngine;
 using static Tests;
 using static TestsRules;
 
@@ -64,6 +65,19 @@ public static unsafe class TestsNetwork
             check(clientRack != null && clientRack->data.refreshable.storedAmount == 2, "no replay once processed");
             checkEqual(1, clientWorld.data.inventory.getCount(InventoryItemPrototypeId.HackSpike), "client world follows the server");
         }
+    }
+
+    public static void testOtherPlayersMirrored()
+    {
+        TestsScene.setupHolder();
+        var world = new World();
+        var other = new PlayerData() { id = new NetUid(Guid.NewGuid()), position = new Vec3f(3, 1, 4) };
+        world.data.players.set(0, other);
+        world.data.players.set(1, new PlayerData() { id = SystemHolder.instance.settings.playerId });
+        var syncer = new OtherPlayerSyncer(world);
+        syncer.sync();
+        syncer.sync();
+        check(syncer.liveObjects.Count == 1 && other.position == syncer.liveObjects[0].position, "the other player alone, at their position");
     }
 
     public static void testHostAndJoin()

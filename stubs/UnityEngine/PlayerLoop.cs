@@ -24,10 +24,6 @@ public static class PlayerLoop
         var clock = Stopwatch.StartNew();
         for (long frame = 1; ; frame++)
         {
-            if (waitFrames > 0)
-                waitFrames--;
-            else
-                takeLine();
             var behaviours = Object.FindObjectsOfType<MonoBehaviour>();
             foreach (var b in behaviours)
                 if (active(b) && !b.started)
@@ -35,6 +31,11 @@ public static class PlayerLoop
                     b.started = true;
                     Object.invoke(b, "Start");
                 }
+            // Input comes after Start, so the first line already finds what Start builds.
+            if (waitFrames > 0)
+                waitFrames--;
+            else
+                takeLine();
             foreach (string method in new[] { "FixedUpdate", "Update" })
                 foreach (var b in behaviours)
                     if (active(b) && b.started)
