@@ -5,7 +5,9 @@ using System;
 
 /// <summary>
 /// A slot in one of the world's slabs, stored as index + 1 so that the default value is Null and a
-/// zeroed field never resolves to slot 0.
+/// zeroed field never resolves to slot 0. Typed by its pool rather than by the struct itself: a
+/// struct holding a handle to its own kind (a prop's last machine made, a point's pipe link) would
+/// otherwise be a generic instantiation over itself, which the runtime cannot load.
 /// </summary>
 public struct Handle<T> : IEquatable<Handle<T>>
 {
