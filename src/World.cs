@@ -46,11 +46,9 @@ public unsafe class World
         var stream = new MemoryStream();
         var writer = new BinaryWriter(stream);
         writer.Write(SUtil.toBytes(data));
-        foreach (var bytes in new[] { props.slabs.usedBytes.ToArray(), nodes.slabs.usedBytes.ToArray(), connectionPoints.slabs.usedBytes.ToArray() })
-        {
-            writer.Write(bytes.Length);
-            writer.Write(bytes);
-        }
+        saveSlabs(writer, props.slabs);
+        saveSlabs(writer, nodes.slabs);
+        saveSlabs(writer, connectionPoints.slabs);
         return stream.ToArray();
     }
 
@@ -67,6 +65,12 @@ public unsafe class World
             SystemHolder.instance.syncer.initialSyncDone = false;
             resetSyncerOnNextLoad = false;
         }
+    }
+
+    static void saveSlabs<T>(BinaryWriter writer, SlabArray<T> slabs) where T : unmanaged
+    {
+        writer.Write(slabs.usedBytes.Length);
+        writer.Write(slabs.usedBytes);
     }
 
     static void loadSlabs<T>(BinaryReader reader, SlabArray<T> slabs) where T : unmanaged
