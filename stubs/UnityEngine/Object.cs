@@ -263,8 +263,21 @@ public class Transform : Component
 
     internal Transform() { }
 
-    // World values are stored directly: children do not follow their parent.
-    public Vector3 position { get; set; }
+    Vector3 worldPosition;
+
+    // World values are stored directly; a move takes the children along by the same offset
+    // (rotation is not passed on).
+    public Vector3 position
+    {
+        get => worldPosition;
+        set
+        {
+            var offset = value - worldPosition;
+            worldPosition = value;
+            foreach (var child in children)
+                child.position += offset;
+        }
+    }
     public Vector3 eulerAngles { get; set; }
 
     public Vector3 forward
