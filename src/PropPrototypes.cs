@@ -78,7 +78,8 @@ public class PropPrototypes
 
     /// <summary>
     /// A blank placeholder: an inactive object with the prop's behaviour, a collider, a NodeBody
-    /// child per node and a ConnectionPointBody child per connection point.
+    /// child per node and a ConnectionPointBody child per connection point. The Consolidator's
+    /// collider is on its output slot, so that the player looks at the slot.
     /// </summary>
     static PropBehaviour makePrefab(PropPrototype prototype)
     {
@@ -88,7 +89,7 @@ public class PropPrototypes
             ? gameObject.AddComponent<SecretCompartment>()
             : gameObject.AddComponent<PropBehaviour>();
         behaviour.PropPrototypeId = prototype.id;
-        gameObject.AddComponent<Collider>();
+        var colliderObject = gameObject;
         foreach (var nodePrototype in prototype.nodes)
         {
             var nodeObject = new GameObject("Node");
@@ -110,7 +111,9 @@ public class PropPrototypes
             var slot = slotObject.AddComponent<StackOutputSlotContinuous>();
             slot.containedItem = InventoryItemPrototypeId.Obtainium;
             slot.maxAmount = 300;
+            colliderObject = slotObject;
         }
+        colliderObject.AddComponent<Collider>();
         return behaviour;
     }
 }

@@ -166,6 +166,10 @@ public class PropSyncer
 
                         val.resetVisualisation(isCloseToPlayer);
                     }
+
+                    // A maker's output slot follows the stored count on every sync.
+                    foreach (var slot in val.GetComponentsInChildren<StackOutputSlotContinuous>(true))
+                        slot.SetAmount(prop->data.itemMaker.storedCount);
                 }
             }
         }

@@ -107,7 +107,6 @@ public static unsafe class TestsScene
         setupHolder();
         var consolidator = Object.Instantiate(PropPrototypes.instance[PropPrototypeId.Consolidator].prefab);
         consolidator.gameObject.SetActive(true);
-        consolidator.propHandle = new PropHandle(42);
         var slot = consolidator.GetComponentsInChildren<StackOutputSlotContinuous>().Single();
         slot.hasItemIndicator = slot.gameObject.AddComponent<BaseIndicator>();
         slot.itemAmountContinuousIndicator = slot.gameObject.AddComponent<BaseContinuousIndicator>();
@@ -116,12 +115,18 @@ public static unsafe class TestsScene
         slot.SetAmount(0);
         check(!slot.hasItemIndicator.state && !slot.IsInteractable(InteractionMode.Normal), "empty");
         slot.SetAmount(30);
-        slot.GetPrimaryVerb(out string verb, out bool enabled);
-        check(slot.IsInteractable(InteractionMode.Normal) && verb == "Take Obtainium x30" && slot.itemAmountContinuousIndicator.state == 0.1f, "amount " + verb);
+        check(slot.IsInteractable(InteractionMode.Normal) && slot.itemAmountContinuousIndicator.state == 0.1f, "amount");
+    }
 
-        var actions = SystemHolder.instance.inputActionManager.myInputActions;
-        actions.Clear();
-        slot.Interact(InteractionMode.Normal);
-        check(actions.Single().type == InputActionType.CollectMakerOutput && actions[0].collectMakerOutput.prop.propHandle == new PropHandle(42), "collect queued for the owner");
+    /// <summary>
+    /// Unstuck leaves the player facing the Consolidator, whose first tick made one Obtainium.
+    /// </summary>
+    public static void testTakeConsolidatorOutput()
+    {
+        var (output, exitCode) = runGame("wait 5\nkey Escape\nwait 600\nkey Escape\nwait 3\nclick Unstuck\nkey Escape\nwait 3\nscreen\n"
+            + "key E\nwait 3\nkey F3\nwait 3\nscreen\n");
+        checkEqual(0, exitCode, "exit code");
+        var parts = output.Split("Life support seconds remaining: ");
+        check(parts.Length == 3 && parts[0].EndsWith("Take Obtainium x1\n") && parts[1].EndsWith("Take Obtainium x0\n") && parts[2].EndsWith("\nObtainium 1\n"), "taken:\n" + output);
     }
 }

@@ -41,7 +41,8 @@ public static class PlayScene
         prop(PropPrototypeId.EndGoalSink, new Vector3(-10, 1, 5)).AddComponent<EndGoalSinkBehaviour>().editorOnly_startingInput = FluidPrototypeId.Spark;
         prop(PropPrototypeId.LifeSupport, new Vector3(0, 1, 30));
         prop(PropPrototypeId.SubstrateMaker, new Vector3(5, 1, 30));
-        prop(PropPrototypeId.Consolidator, new Vector3(10, 1, 10));
+        // 3 units ahead of the respawn point, which Unstuck leaves facing +z.
+        prop(PropPrototypeId.Consolidator, new Vector3(0, 1, -17));
 
         new GameObject("SystemHolder").AddComponent<SystemHolder>();
     }
