@@ -5,7 +5,7 @@ public static class TestsStart
 {
     public static void testStartShowsMenu()
     {
-        var (output, exitCode) = runGame("wait 2\nscreen\nquit\n");
+        var (output, exitCode) = runGame("screen\nquit\n");
         checkEqual(0, exitCode, "exit code");
         foreach (var text in new[] { "Restart", "Unstuck", "Save Game", "Load Game", "Begin Hosting", "Join Game", "localhost", "Quit", "Singleplayer" })
             check(output.Contains(text + "\n"), "menu shows " + text + ":\n" + output);

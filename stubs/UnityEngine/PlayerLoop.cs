@@ -16,6 +16,7 @@ public static class PlayerLoop
     static readonly ConcurrentQueue<string> lines = new();
     static volatile bool inputEnded;
     static int waitFrames;
+    static bool screenPending;
 
     public static void run(string sceneName)
     {
@@ -40,6 +41,9 @@ public static class PlayerLoop
                 foreach (var b in behaviours)
                     if (active(b) && b.started)
                         Object.invoke(b, method);
+            // The screen is drawn after the frame's Update, while input arrives before it.
+            if (screenPending)
+                printScreen();
             Input.pressed = KeyCode.None;
             SceneManager.loadPending();
             Time.frameCount++;
@@ -106,9 +110,7 @@ public static class PlayerLoop
                     field.value = space < 0 ? "" : arg.Substring(space + 1);
                 break;
             case "screen":
-                foreach (var e in elements(false))
-                    if (e is TextElement || e is TextField)
-                        Debug.print(e is TextField f ? f.value : ((TextElement)e).text);
+                screenPending = true;
                 break;
             case "wait":
                 int.TryParse(arg, out waitFrames);
@@ -120,6 +122,14 @@ public static class PlayerLoop
                 Debug.print("unknown command " + line);
                 break;
         }
+    }
+
+    static void printScreen()
+    {
+        screenPending = false;
+        foreach (var e in elements(false))
+            if (e is TextElement || e is TextField)
+                Debug.print(e is TextField f ? f.value : ((TextElement)e).text);
     }
 
     // Elements of every active UIDocument in tree order; hidden ones (and their subtrees)
