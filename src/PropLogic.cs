@@ -145,11 +145,11 @@ public static class PropLogic
                     }
                     else if (prop->data.slotCrafter.nextMakeTick == world.data.currentTick)
                     {
-                        // Each completion converts only the first slot that has input, so one
-                        // craft uses one slot.
+                        // Each completion converts only the first slot that has input and no
+                        // output waiting, so one craft uses one slot.
                         for (int j = 0; j < prop->data.slotCrafter.slotCount; j++)
                         {
-                            if(prop->data.slotCrafter.getInput(j))
+                            if(prop->data.slotCrafter.getInput(j) && !prop->data.slotCrafter.getOutput(j))
                             {
                                 prop->data.slotCrafter.setInput(j, false);
                                 prop->data.slotCrafter.setOutput(j, true);

@@ -116,6 +116,13 @@ public static unsafe class TestsRules
         checkEqual(ulong.MaxValue, transmuter->data.slotCrafter.nextMakeTick, "cancelled");
         tick(world, 400);
         check(!transmuter->data.slotCrafter.getOutput(2), "no craft while unsatisfied");
+
+        // slot 0's output waits to be collected: its new input waits too, and slot 2 is crafted
+        world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, 20);
+        PropLogic.trySetSlotCrafterInput(world, transmuter, 0, true);
+        pipeSource(world, transmuter, 0);
+        tick(world, 302);
+        check(transmuter->data.slotCrafter.getInput(0) && transmuter->data.slotCrafter.getOutput(2), "slot without output crafted");
     }
 
     public static void testResearchNode()
