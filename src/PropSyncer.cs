@@ -83,8 +83,8 @@ public class PropSyncer
     }
 
     /// <summary>
-    /// A live object stays only while its handle still resolves to a prop with the same prototype
-    /// and position and that prop is within 100 units of the player.
+    /// A live object stays only while its handle still resolves to a prop with the same prototype,
+    /// position and rotation and that prop is within 100 units of the player.
     /// </summary>
     unsafe bool isStillAlive(PropBehaviour liveObject)
     {
@@ -96,6 +96,9 @@ public class PropSyncer
             return false;
 
         if (prop->position != liveObject.transform.position)
+            return false;
+
+        if (prop->eulerRotation != liveObject.transform.eulerAngles)
             return false;
 
         // Despawn radius is 100 while spawn radius is 90; the 10-unit gap keeps objects near the
