@@ -322,9 +322,8 @@ public static class PropLogic
                 }
             }
 
-            // Compares against null, not PropHandle.Null. With no goals, the sink may be mapped to
-            // PropHandle.Null.
-            if(nearestGoalHandle != null)
+            // With no goals, the sink is left unmapped.
+            if(nearestGoalHandle != PropHandle.Null)
                 world.goalSinkToGoalMap[prop->getHandleToSelf()] = nearestGoalHandle;
         }
     }
@@ -341,8 +340,8 @@ public static class PropLogic
                 break;
             }
         }
-        // If no SubstrateMaker exists, goalConsumer stays Null and only sinks mapped to Null
-        // contribute, on top of the base of 1.
+        // If no SubstrateMaker exists, goalConsumer stays Null, no sink is mapped to it, and only
+        // the base of 1 is produced.
         return calculateGoalJuicePerSecond(world, goalConsumer);
     }
 
@@ -662,7 +661,7 @@ public static class PropLogic
 
     public static long getResearchPointsRequiredForNextSubstrate(World world)
     {
-        return getResearchPointsRequired(world.data.goalData.substratesClaimed + 1);
+        return getResearchPointsRequired(world.data.goalData.substratesClaimed);
     }
 
     public static int getTotalSubstratesAtCurrentResearchLevel(World world)
