@@ -13,12 +13,12 @@ public class SoundEffectManager
 
     public SoundEffectManager()
     {
-        dc("Back", -20);
-        dc("Delete", -15);
-        dc("Ping", -18);
-        dc("PlacePipe", 0);
+        registerSoundEffect("Back", -20);
+        registerSoundEffect("Delete", -15);
+        registerSoundEffect("Ping", -18);
+        registerSoundEffect("PlacePipe", 0);
         for (int i = 0; i < 10; i++)
-            dc("footstep0" + i, -25);
+            registerSoundEffect("footstep0" + i, -25);
     }
 
     public void playOnce(string name, Vector3? position = null)
@@ -79,7 +79,7 @@ public class SoundEffectManager
         }
     }
 
-    void dc(string name, float volumeAdjustDb)
+    void registerSoundEffect(string name, float volumeAdjustDb)
     {
         soundEffects[name] = SoundEffect.load(name, volumeAdjustDb);
     }
