@@ -333,8 +333,8 @@ public static class PropLogic
         PropHandle goalConsumer = PropHandle.Null;
         for(int j = 0; j < world.goals.Count; j++)
         {
-            var propJoule = world.tryGet(world.goals[j]);
-            if(propJoule != null && propJoule->prototypeId == PropPrototypeId.SubstrateMaker)
+            var goalProp = world.tryGet(world.goals[j]);
+            if(goalProp != null && goalProp->prototypeId == PropPrototypeId.SubstrateMaker)
             {
                 goalConsumer = world.goals[j];
                 break;
@@ -349,7 +349,7 @@ public static class PropLogic
     {
         // Starts at 1, so every consumer has a base rate of at least 1 per second even with no
         // sinks assigned.
-        long totalPreSemiJoule = 1; // normal refined juice gets 1
+        long totalGoalJuice = 1; // normal refined juice gets 1
         foreach(var sinkEntry in world.goalSinkToGoalMap)
         {
             var prop = world.get(sinkEntry.Key);
@@ -368,11 +368,11 @@ public static class PropLogic
                         itemValue *= 2;
                     if (prop->getUpgraded(1))
                         itemValue *= 2;
-                    totalPreSemiJoule += itemValue;
+                    totalGoalJuice += itemValue;
                 }
             }
         }
-        return totalPreSemiJoule;
+        return totalGoalJuice;
     }
 
 
