@@ -275,9 +275,7 @@ public static class PropLogic
         double averageSeconds = secondsForAllRefinedJuice * (1d - percentHighRefinedJuice) + secondsForAllHighRefinedJuice * percentHighRefinedJuice;
         // Decay per second is relative to the 48-hour baseline, so life support always starts at
         // 1.0 decay with no sinks feeding it.
-        double fraction = 172800d / averageSeconds;
-
-        return fraction;
+        return secondsForAllRefinedJuice / averageSeconds;
     }
 
     public static unsafe void recalculateGoalAssignments(World world)
@@ -685,7 +683,7 @@ public static class PropLogic
         
         // Divides by the SubstrateMaker rate, which is always at least 1, so the result is finite.
         // A negative delta means it is already reached.
-        return (double)delta / (double)rate;
+        return (double)delta / rate;
     }
 
     public static unsafe double getSecondsUntilNextMachine(World world, Prop* machineMaker)
@@ -695,7 +693,7 @@ public static class PropLogic
         
         // Rate is at least 1, so there is no division by zero. The result is 0 when the maker is
         // full.
-        return (double)delta / (double)rate;
+        return (double)delta / rate;
     }
 
     public static float GetNextSubstrateCompletion(World world)
@@ -708,24 +706,21 @@ public static class PropLogic
 
         // Progress between the previous threshold (0 before the first substrate) and the next,
         // clamped at the table's end, where both are equal and the result is NaN or infinity.
-        return (float)value / (float)total;
+        return (float)value / total;
     }
 
     public static int getTotalSubstratesAtResearchLevel( long points )
     {
-        int count = 0;
-
         int i = 0;
         while(i < Constants.substrateCosts.Length)
         {
             // Counts the thresholds reached from index 0; past the table's end the count is the
             // table's length.
             if(points < getResearchPointsRequired(i))
-                return count;
+                return i;
 
-            count++;
             i++;
         }
-        return count;
+        return i;
     }
 }
