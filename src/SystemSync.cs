@@ -93,10 +93,10 @@ public class SystemSync
                 }
                 case PropPrototypeId.SourceSmall:
                 {
-                    SourceSmallBehaviour sourceSingle = propObject.GetComponent<SourceSmallBehaviour>();
+                    SourceSmallBehaviour sourceSmall = propObject.GetComponent<SourceSmallBehaviour>();
                     Node* node = world.get(prop->getNode(0));
                     ConnectionPoint* cp = world.get(node->getConnectionPoint(0));
-                    cp->setStaticItemType(world, sourceSingle.editorOnly_fluidType);
+                    cp->setStaticItemType(world, sourceSmall.editorOnly_fluidType);
                     break;
                 }
                 case PropPrototypeId.SourceSingle:
@@ -157,15 +157,15 @@ public class SystemSync
                     prop->data.researchNode.researchId = rnBehaviour.editorOnly_startingResearchId;
                     // Connection point j is paired by index with myConnectionPointBodies[j], so
                     // the two lists must have the same order and length.
-                    NodeBody props = propObject.GetComponent<NodeBody>();
+                    NodeBody nodeBody = propObject.GetComponent<NodeBody>();
                     Node* node = world.get(prop->getNode(0));
                     for (int j = 0; j < node->connectionPointCount; j++)
                     {
                         ConnectionPoint* cp = world.get(node->getConnectionPoint(j));
-                        ConnectionPointBody propsNode = props.myConnectionPointBodies[j];
+                        ConnectionPointBody pointBody = nodeBody.myConnectionPointBodies[j];
 
-                        cp->setStaticItemType(world, propsNode.editorOnly_fluidType);
-                        cp->connectionType = propsNode.editorOnly_connectionPointType;
+                        cp->setStaticItemType(world, pointBody.editorOnly_fluidType);
+                        cp->connectionType = pointBody.editorOnly_connectionPointType;
                     }
                     break;
                 }
