@@ -103,7 +103,7 @@ public class PropSyncer
 
         // Despawn radius is 100 while spawn radius is 90; the 10-unit gap keeps objects near the
         // boundary from being recreated every tick.
-        if ((prop->position - SystemHolder.instance.playerObject.transform.position).sqrMagnitude > 100f * 100f)
+        if ((prop->position - SystemHolder.instance.playerObject.transform.position).sqrMagnitude > SystemSync.FADEOUT_DISTANCE * SystemSync.FADEOUT_DISTANCE)
             return false;
 
         return true;
@@ -140,8 +140,8 @@ public class PropSyncer
             if (prop->slabHeader.allocated)
             {
                 float distance = (prop->position - SystemHolder.instance.playerObject.transform.position).sqrMagnitude;
-                // Squared distances are compared, so 90f * 90f means a radius of 90 units.
-                if (distance <= 90f * 90f)
+                // Squared distances are compared, so this means a radius of 90 units.
+                if (distance <= SystemSync.FADEIN_DISTANCE * SystemSync.FADEIN_DISTANCE)
                 {
                     LiveKey liveKey = getLiveKey(prop);
                     if (!liveObjects.TryGetValue(liveKey, out var val))
@@ -160,7 +160,7 @@ public class PropSyncer
 
                         // Props that appear within 50 units after the first sync are treated as
                         // newly placed; on the initial sync nothing is.
-                        bool isCloseToPlayer = !isInitialSync && distance < 50f * 50f;
+                        bool isCloseToPlayer = !isInitialSync && distance < SystemSync.COUNT_AS_NEW_PLACEMENT_DISTANCE * SystemSync.COUNT_AS_NEW_PLACEMENT_DISTANCE;
                         val.transform.position = prop->position;
                         val.transform.eulerAngles = prop->eulerRotation;
                         // The handle is needed later by isStillAlive to check the object against
@@ -192,7 +192,7 @@ public class PropSyncer
         public override int GetHashCode()
         {
             // Hashes the same three fields that Equals compares, as dictionary keys require.
-            return HashCode.Combine((int)id, position, eulerRotation);
+            return HashCode.Combine(id, position, eulerRotation);
         }
     }
 }
