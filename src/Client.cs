@@ -164,7 +164,7 @@ public partial class Client : NetworkManager
 
             // At most 15 unacknowledged actions fit in one packet; later ones wait until earlier
             // ones are acknowledged.
-            int actionsInPacket = System.Math.Min(actionsNotYetReceivedByServer.Count, 15);
+            int actionsInPacket = System.Math.Min(actionsNotYetReceivedByServer.Count, ClientToServerPacket.MAX_ACTIONS);
             
             for (int i = 0; i< actionsInPacket; i ++)
             {
