@@ -13,8 +13,7 @@ public class MainMenu : MonoBehaviour
     void Start()
     {
         // Built in code at Start, so the buttons below exist only after this runs.
-        var root = GetComponent<UIDocument>().rootVisualElement;
-        uiRoot = root;
+        uiRoot = GetComponent<UIDocument>().rootVisualElement;
 
         uiRoot.styleSheets.Add(styleSheet);
         container = new VisualElement();
