@@ -16,7 +16,7 @@ public class MusicManager
     /// </summary>
     private long nextStartTimeMs=-1;
 
-    private float volumeAdjustDb = -0f;
+    private float volumeAdjustDb = 0f;
 
 
     public MusicManager()
